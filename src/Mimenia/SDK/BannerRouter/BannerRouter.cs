@@ -145,6 +145,7 @@ namespace Mimenia.SDK.BannerRouter
                 DontDestroyOnLoad(gameObject);
                 instance = this;
                 files = new FileLoader("twist",this,serverAddress);
+                files.FileLoaded += CheckChangesWhenLoaded;
                 ResetTimer();
 
                 Player.OnLoaded += (_player, _first) => {
@@ -361,7 +362,7 @@ namespace Mimenia.SDK.BannerRouter
 
             Serialize();
 
-            isConfigLoading = true;
+            isConfigLoading = false;
         }
         /// <summary>
         /// First line is the header; every later line is a data row. The 100 ms delay per row
@@ -440,6 +441,7 @@ namespace Mimenia.SDK.BannerRouter
                         _installState[t] = 3;
                 }
                 Player.Current.Items.AddItem(ItemDatabase.instance.bankCurrencyId, instance.InstallRewardRubies * installCount, ent != null ? ent.ViewGameObject : null, StatisticTag.BTAPP, ProcessMethod.LEVELUP);
+                instance.Serialize();
                 GUIManager.Instance.OpenWindow<UISuperFriendly>();
             });
             UIDialog.ShowQueued(Language.Get("gift_default_title"), Language.Get("Twist_reward", installCount.ToString()) + names,
@@ -621,7 +623,7 @@ namespace Mimenia.SDK.BannerRouter
             {
                 var maybe = f.GetIntValue(FileParam.WEIGHT);
                 current += maybe;
-                if (res == null || current <= rand)
+                if (res == null || current > rand)
                 {
                     res = f;
                 }
