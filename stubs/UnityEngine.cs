@@ -230,7 +230,7 @@ namespace UnityEngine
                 if (!coroutine.stopped && coroutine.Ready) coroutine.Step();
             }
             coroutines.RemoveAll(c => c.stopped);
-            Thread.Sleep(WWW.pending > 0 || coroutines.Any(c => c.waitFor == null) ? 10 : 1);
+            Thread.Sleep(WWW.pending > 0 || coroutines.Any(c => c.waitFor == null) ? 25 : 1);
         }
 
         public static void Run(float seconds)
