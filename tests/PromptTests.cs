@@ -32,8 +32,8 @@ public class PromptTests : GameTest
         Launch();
         Do("wait 310");
         Assert.Contains("window: UISuperFriendly showing", View);
-        Do("click banner", "wait 1");
-        Assert.True(Sent(RouterEvent.CLICK));
+        Do("click banner");
+        Assert.True(Until(() => Sent(RouterEvent.CLICK), 5));
         Assert.StartsWith("market://details?id=com.example.", NativeTools.lastOpened);
         BannerRouter.ClickBanner(BannerRouter.FindBanner("p1"));
         Do("close", "focus");

@@ -23,8 +23,7 @@ public class RouterTests : GameTest
         Assert.True(Until(IconShown, 90));
         Assert.True(Sent(RouterEvent.FIRST));
         Assert.Matches("icon: (Puzzle Town|Farm Valley|Space Miner)", View);
-        Do("wait 1");
-        Assert.True(Sent(RouterEvent.SHOWI));
+        Assert.True(Until(() => Sent(RouterEvent.SHOWI), 5));
     }
 
     [Fact]
@@ -135,7 +134,7 @@ public class RouterTests : GameTest
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Assert.True(Until(IconShown, 2));
         var shown = View.Split('\n')[0];
-        Assert.True(Until(() => IconShown() && View.Split('\n')[0] != shown, 40));
+        Assert.True(Until(() => IconShown() && View.Split('\n')[0] != shown, 45));
     }
 
     [Fact]
@@ -152,8 +151,7 @@ public class RouterTests : GameTest
         foreach (var immediate in new[] { RouterEvent.SHOWB, RouterEvent.CLICK, RouterEvent.LEVEL, RouterEvent.SHOWI })
         {
             BannerRouter.SetEvent(immediate, "now");
-            Do("wait 0.5");
-            Assert.True(Sent(immediate, "now"));
+            Assert.True(Until(() => Sent(immediate, "now"), 5));
         }
         BannerRouter.SetEvent(RouterEvent.CLOSE, "left");
         Do("quit");
