@@ -44,7 +44,7 @@ public class Host
         var window = GUIManager.Instance.windows.LastOrDefault();
         switch (words[0])
         {
-            case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
             case "click": (arg == "icon" ? button : window?.banner)?.OnPointerClick(new PointerEventData()); break;
             case "install": NativeTools.installed.Add(arg); break;
             case "uninstall": NativeTools.installed.Remove(arg); break;
@@ -54,17 +54,34 @@ public class Host
             case "signin": SocialManager.id = arg; break;
             case "collect": (window as UIDialog)?.buttons[0].OnPointerClick(new PointerEventData()); break;
             case "close": window?.Close(); break;
+            case "settings": BannerRouter.SendRemoteConfigSettings(arg.Split(' ')[0], arg.Substring(arg.IndexOf(' ') + 1).Replace("\\n", "\n")); break;
             case "quit": Engine.Quit(); break;
-            default: Console.WriteLine("commands: wait N, click icon, click banner, install BUNDLE, uninstall BUNDLE, focus, pause, levelup, signin ID, collect, close, quit"); break;
+            default: Console.WriteLine("commands: wait N, click icon, click banner, install BUNDLE, uninstall BUNDLE, focus, pause, levelup, signin ID, collect, close, settings GROUP TEXT, quit"); break;
         }
     }
+
+    /// <summary>
+    /// Runs the frames of that many seconds, telling when the icon appears, turns or hides.
+    /// </summary>
+    void Wait(float seconds)
+    {
+        for (var end = Time.time + seconds; Time.time < end;)
+        {
+            var before = IconView;
+            Engine.Frame();
+            if (IconView != before)
+                Console.WriteLine($"{Time.time:0.0} s: {IconView}");
+        }
+    }
+
+    string IconView => "icon: " + (icon.activeInHierarchy ? button.picture.texture.name : "none");
 
     /// <summary>
     /// What the player sees: the icon's game, the open windows with their banner's game or text, the gems.
     /// </summary>
     public string View()
     {
-        var view = "icon: " + (icon.activeInHierarchy ? button.picture.texture.name : "none");
+        var view = IconView;
         foreach (var window in GUIManager.Instance.windows)
         {
             view += "\nwindow: " + window.GetType().Name + (window.banner != null ? " showing " + window.banner.picture.texture.name : "");

@@ -55,9 +55,9 @@ public class PromotionServer
             posts.Add(form);
             events.AddRange(received);
         }
-        Console.WriteLine("server: received " + string.Join(", ", received.Select(e => eventName(e.Item1) + " " + e.Item2)) + " | "
-            + string.Join(" ", form.AllKeys.Where(k => k != "event").Select(k => k + "=" + form[k])));
         var list = Path.Combine(folder, "list.txt");
+        Console.WriteLine("server: received " + string.Join(", ", received.Select(e => eventName(e.Item1) + " " + e.Item2)) + " | "
+            + string.Join(" ", form.AllKeys.Where(k => k != "event").Select(k => k + "=" + form[k])) + (File.Exists(list) ? "; answers with list.txt" : ""));
         return File.Exists(list) ? File.ReadAllBytes(list) : new byte[0];
     }
 
