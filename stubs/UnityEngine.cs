@@ -233,11 +233,6 @@ namespace UnityEngine
             Thread.Sleep(WWW.pending > 0 || coroutines.Any(c => c.waitFor == null) ? 25 : 1);
         }
 
-        public static void Run(float seconds)
-        {
-            for (var end = Time.time + seconds; Time.time < end;) Frame();
-        }
-
         /// <summary>Sends a message such as OnApplicationFocus to every live behaviour.</summary>
         public static void Send(string message, bool value)
         {
