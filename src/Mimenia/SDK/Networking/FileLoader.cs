@@ -29,6 +29,7 @@ namespace Mimenia.SDK.Networking
         public string asString;
         public Dictionary<FileParam, string> values = new Dictionary<FileParam, string>();
         internal string path;
+        Task<Texture2D> texture;
 
         public void SetValue(FileParam param, string value)
         {
@@ -51,17 +52,26 @@ namespace Mimenia.SDK.Networking
         public void Clear()
         {
             loaded = false;
+            texture = null;
             if (File.Exists(path))
             {
                 File.Delete(path);
             }
         }
 
-        public async Task<Texture2D> GetTextureAsync()
+        /// <summary>
+        /// The texture made from the cached bytes, read once until the content is cleared.
+        /// </summary>
+        public Task<Texture2D> GetTextureAsync()
         {
-            var texture = new Texture2D(2, 2) { name = name };
-            texture.LoadImage(await File.ReadAllBytesAsync(path));
-            return texture;
+            return texture ?? (texture = LoadTextureAsync());
+        }
+
+        async Task<Texture2D> LoadTextureAsync()
+        {
+            var made = new Texture2D(2, 2) { name = name };
+            made.LoadImage(await File.ReadAllBytesAsync(path));
+            return made;
         }
     }
 
