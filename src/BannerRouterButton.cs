@@ -50,6 +50,13 @@ public class BannerRouterButton : BannerButton
         Player.OnLevelUp += OnPlayerUpdate;
     }
 
+    void OnDestroy()
+    {
+        BannerRouter.Updated -= UpdateIcon;
+        Player.OnLoaded -= OnPlayerUpdate;
+        Player.OnLevelUp -= OnPlayerUpdate;
+    }
+
     void OnEnable()
     {
         UpdateIcon(true);
@@ -125,6 +132,12 @@ public class BannerRouterButton : BannerButton
             while (!loader.IsCompleted)
             {
                 yield return null;
+            }
+            // An icon whose texture failed to load is neither shown nor reported; the next one is picked.
+            if (loader.IsFaulted)
+            {
+                UpdateIcon(true);
+                yield break;
             }
             init(myFile);
 

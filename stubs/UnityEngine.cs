@@ -46,9 +46,11 @@ namespace UnityEngine
         }
         internal void Destroy()
         {
+            if (destroyed) return;
             destroyed = true;
             Engine.objects.Remove(this);
             Engine.Refresh(this);
+            foreach (var component in components.Where(c => c.awoken)) Engine.Call(component, "OnDestroy");
             foreach (Transform child in transform) child.gameObject.Destroy();
         }
     }
@@ -206,7 +208,8 @@ namespace UnityEngine
 
     /// <summary>
     /// The player loop (stand-in only): Awake and OnEnable when a component becomes active, Start
-    /// before its first Update, coroutines after Update, OnDisable on deactivation, destroy and quit.
+    /// before its first Update, coroutines after Update, OnDisable on deactivation, OnDisable
+    /// then OnDestroy on destroy and quit.
     /// Each frame moves time on by deltaTime and lets a few real milliseconds pass, more while a
     /// request or a polling coroutine waits on real work.
     /// </summary>
@@ -288,7 +291,7 @@ namespace UnityEngine
             foreach (Transform child in gameObject.transform) Refresh(child.gameObject);
         }
 
-        static void Call(Component component, string method, params object[] args)
+        internal static void Call(Component component, string method, params object[] args)
         {
             var types = args.Select(a => a.GetType()).ToArray();
             for (var type = component.GetType(); type != null; type = type.BaseType)

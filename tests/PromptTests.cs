@@ -101,6 +101,8 @@ public class PromptTests : GameTest
         Do("collect");
         Assert.Contains("window: UISuperFriendly showing", View);
         Assert.EndsWith("gems: 20", View);
+        Do("close", "install com.example.puzzletown", "focus", "focus", "collect", "close", "collect");
+        Assert.EndsWith("gems: 30", View);
         Launch();
         Do("focus");
         Assert.DoesNotContain("UIDialog", View);

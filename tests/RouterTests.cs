@@ -1,4 +1,5 @@
 using System.Linq;
+using Mimenia.SDK;
 using Mimenia.SDK.BannerRouter;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Plugins;
@@ -32,6 +33,9 @@ public class RouterTests : GameTest
         Launch();
         var first = BannerRouter.instance;
         Engine.LoadScene();
+        Assert.Null(BannerRouter.Updated);
+        Assert.Null(Player.OnLevelUp);
+        Assert.Single(Player.OnLoaded.GetInvocationList());
         var second = new GameObject("router").AddComponent<BannerRouter>();
         Assert.Same(first, BannerRouter.instance);
         Assert.True(first.gameObject.activeInHierarchy);

@@ -434,13 +434,17 @@ namespace Mimenia.SDK.BannerRouter
             UnityAction action = new UnityAction(() =>
             {
                 // States move to 3 only when the player collects, so a dismissed dialog is offered
-                // again on the next check.
+                // again on the next check; a game already collected through another dialog pays nothing.
+                int collected = 0;
                 foreach (var t in list)
                 {
                     if (_installState[t] == 2)
+                    {
                         _installState[t] = 3;
+                        collected++;
+                    }
                 }
-                Player.Current.Items.AddItem(ItemDatabase.instance.bankCurrencyId, instance.InstallRewardRubies * installCount, ent != null ? ent.ViewGameObject : null, StatisticTag.BTAPP, ProcessMethod.LEVELUP);
+                Player.Current.Items.AddItem(ItemDatabase.instance.bankCurrencyId, instance.InstallRewardRubies * collected, ent != null ? ent.ViewGameObject : null, StatisticTag.BTAPP, ProcessMethod.LEVELUP);
                 instance.Serialize();
                 GUIManager.Instance.OpenWindow<UISuperFriendly>();
             });

@@ -60,11 +60,11 @@ namespace Mimenia.SDK.Networking
         }
 
         /// <summary>
-        /// The texture made from the cached bytes, read once until the content is cleared.
+        /// The texture made from the cached bytes, read once while loaded and until the content is cleared.
         /// </summary>
         public Task<Texture2D> GetTextureAsync()
         {
-            return texture ?? (texture = LoadTextureAsync());
+            return !loaded ? LoadTextureAsync() : texture ?? (texture = LoadTextureAsync());
         }
 
         async Task<Texture2D> LoadTextureAsync()
