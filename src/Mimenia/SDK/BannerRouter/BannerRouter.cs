@@ -372,11 +372,11 @@ namespace Mimenia.SDK.BannerRouter
         {
             files.Actualize(false);
 
-            var already = config.asString.Split(new char[] { '\n' });
+            var lines = config.asString.Split(new char[] { '\n' });
             string[] columns = null;
-            foreach (var slice in already)
+            foreach (var line in lines)
             {
-                var data = slice.Split(new char[] { '\t' });
+                var data = line.Split(new char[] { '\t' });
                 if (columns == null)
                 {
                     columns = data;
