@@ -625,8 +625,7 @@ namespace Mimenia.SDK.BannerRouter
             LoadedFile res = null;
             foreach (var f in list)
             {
-                var maybe = f.GetIntValue(FileParam.WEIGHT);
-                current += maybe;
+                current += f.GetIntValue(FileParam.WEIGHT);
                 if (res == null || current > rand)
                 {
                     res = f;
