@@ -431,7 +431,7 @@ namespace Mimenia.SDK.BannerRouter
                 return;
 
             var ent = Player.Current.Entities.GetEntity("Storage");
-            UnityAction action = new UnityAction(() =>
+            UnityAction action = () =>
             {
                 // States move to 3 only when the player collects, so a dismissed dialog is offered
                 // again on the next check; a game already collected through another dialog pays nothing.
@@ -447,7 +447,7 @@ namespace Mimenia.SDK.BannerRouter
                 Player.Current.Items.AddItem(ItemDatabase.instance.bankCurrencyId, instance.InstallRewardRubies * collected, ent != null ? ent.ViewGameObject : null, StatisticTag.BTAPP, ProcessMethod.LEVELUP);
                 instance.Serialize();
                 GUIManager.Instance.OpenWindow<UISuperFriendly>();
-            });
+            };
             UIDialog.ShowQueued(Language.Get("gift_default_title"), Language.Get("Twist_reward", installCount.ToString()) + names,
                 new List<Item>(){ 
                 new Item(Player.Current.Items.Gems.id, instance.InstallRewardRubies * installCount) }, new UIDialogButton.Data[]{
